@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using Microsoft.Phone.UserData;
 using System.IO.IsolatedStorage;
 
 namespace MyGirl
