@@ -74,8 +74,7 @@ namespace ScheduledTaskAgent1
             }            
 
             
-            // Signals completion to the scheduler even though the queued image write may still be
-            // pending.
+            // Signals completion to the scheduler once the tile shows today's image.
             NotifyComplete();
             
         }
@@ -153,7 +152,8 @@ namespace ScheduledTaskAgent1
         {
 
             // Bitmap creation and drawing must run on the UI thread, so the whole render is queued
-            // and this method returns without waiting for it.
+            // there and this method waits until it has written the image.
+            var written = new System.Threading.ManualResetEvent(false);
             Deployment.Current.Dispatcher.BeginInvoke(delegate
             {
 
@@ -181,17 +181,16 @@ namespace ScheduledTaskAgent1
                 {
                     isf.CreateDirectory("/Shared/ShellContent");
                 }
-                // OpenOrCreate writes over the old file without truncating it, so any leftover
-                // bytes past the new image stay at the end.
-                using (var stream = isf.OpenFile(fileName, FileMode.OpenOrCreate))
+                // Create truncates the old file, so it holds only the new image.
+                using (var stream = isf.OpenFile(fileName, FileMode.Create))
                 {
 
                     image.SaveJpeg(stream, 173, 173, 0, 100);
 
                 }
+                written.Set();
             });
-            // The path is returned before the queued dispatcher work writes the file, so the tile
-            // update in OnInvoke can point at the previous day's image or at no file yet.
+            written.WaitOne();
             return new Uri("isostore:/Shared/ShellContent/tile.jpg", UriKind.Absolute);
         }
         

@@ -13,9 +13,10 @@ public class MainPageTests
     // Each test starts from empty isolated storage.
     public MainPageTests() => IsolatedStorageFile.GetUserStoreForApplication().Remove();
 
-    internal static string Run(params string[] lines) => Run([], lines);
+    internal static string Run(params string[] lines) => Start([], lines);
 
-    internal static string Run(string[] args, params string[] lines)
+    // The start command with these arguments, given these lines as input.
+    internal static string Start(string[] args, params string[] lines)
     {
         var output = new StringWriter();
         Assert.Equal(0, Device.Run(args, new StringReader(string.Join("\n", lines)), output));
