@@ -3,9 +3,7 @@
 // keeps them between runs. Not the real SDK.
 using System.Collections;
 using System.IO.IsolatedStorage;
-using System.Reflection;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Navigation;
 using Microsoft.Phone.Shell;
 using Phone;
@@ -130,28 +128,29 @@ namespace Microsoft.Phone.Shell
         public static void Create(Uri navigationUri, ShellTileData initialData)
         {
             var rows = Rows.Read(Device.StateFile);
-            if (rows.Any(row => row[0] == "tile" && row[1] == navigationUri.OriginalString))
+            if (rows.Any(row => IsTile(row, navigationUri)))
                 throw new InvalidOperationException("Tiles can only be created once for a NavigationUri");
             rows.Add(["tile", navigationUri.OriginalString, Colour(initialData)]);
             Rows.Write(Device.StateFile, rows);
         }
 
         public void Update(ShellTileData data) =>
-            Rows.Write(Device.StateFile, Rows.Read(Device.StateFile).Select(row => IsThis(row) ? ["tile", row[1], Colour(data)] : row));
+            Rows.Write(Device.StateFile, Rows.Read(Device.StateFile).Select(row => IsTile(row, NavigationUri) ? ["tile", row[1], Colour(data)] : row));
 
-        public void Delete() => Rows.Write(Device.StateFile, Rows.Read(Device.StateFile).Where(row => !IsThis(row)));
+        public void Delete() => Rows.Write(Device.StateFile, Rows.Read(Device.StateFile).Where(row => !IsTile(row, NavigationUri)));
 
-        bool IsThis(string[] row) => row[0] == "tile" && row[1] == NavigationUri.OriginalString;
+        static bool IsTile(string[] row, Uri navigationUri) => row[0] == "tile" && row[1] == navigationUri.OriginalString;
 
         // The phone takes the background image as the file is now, and shows its colour (the middle pixel).
         static string Colour(ShellTileData data)
         {
             if ((data as StandardTileData)?.BackgroundImage?.OriginalString is not { } image || !image.StartsWith("isostore:"))
                 return "";
+            var path = image["isostore:".Length..];
             using var store = IsolatedStorageFile.GetUserStoreForApplication();
-            if (!store.FileExists(image["isostore:".Length..]))
+            if (!store.FileExists(path))
                 return "";
-            using var file = store.OpenFile(image["isostore:".Length..], FileMode.Open);
+            using var file = store.OpenFile(path, FileMode.Open);
             using var bitmap = SKBitmap.Decode(file);
             var c = bitmap.GetPixel(bitmap.Width / 2, bitmap.Height / 2);
             return $"#{c.Red:X2}{c.Green:X2}{c.Blue:X2}";
