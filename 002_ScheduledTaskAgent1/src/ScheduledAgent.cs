@@ -175,18 +175,20 @@ namespace ScheduledTaskAgent1
                     image.Pixels[i] = pixelColor;
             
 
-                IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication();
-                string fileName = "/Shared/ShellContent/tile.jpg";
-                if (!isf.DirectoryExists("/Shared/ShellContent"))
+                using (IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    isf.CreateDirectory("/Shared/ShellContent");
-                }
-                // Create truncates the old file, so it holds only the new image.
-                using (var stream = isf.OpenFile(fileName, FileMode.Create))
-                {
+                    string fileName = "/Shared/ShellContent/tile.jpg";
+                    if (!isf.DirectoryExists("/Shared/ShellContent"))
+                    {
+                        isf.CreateDirectory("/Shared/ShellContent");
+                    }
+                    // Create truncates the old file, so it holds only the new image.
+                    using (var stream = isf.OpenFile(fileName, FileMode.Create))
+                    {
 
-                    image.SaveJpeg(stream, 173, 173, 0, 100);
+                        image.SaveJpeg(stream, 173, 173, 0, 100);
 
+                    }
                 }
                 written.Set();
             });
