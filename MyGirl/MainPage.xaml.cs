@@ -200,7 +200,7 @@ namespace MyGirl
             // to 28. Both branches give the same result for days under 28. For example, 30 days
             // elapsed gives 30 % 28 + 1 = 3.
             TimeSpan difference = DateTime.Now - Convert.ToDateTime(preferencias["date"]);
-            int days = (int)difference.Days;
+            int days = difference.Days;
             int data = 0;
 
             if (days < 28)
@@ -256,7 +256,7 @@ namespace MyGirl
         private Color getColorTile()
         {
             TimeSpan difference = DateTime.Now - Convert.ToDateTime(preferencias["date"]);
-            int days = (int)difference.Days;
+            int days = difference.Days;
             int data = 0;
 
             if (days < 28)
