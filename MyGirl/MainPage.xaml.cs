@@ -201,47 +201,47 @@ namespace MyGirl
             // elapsed gives 30 % 28 + 1 = 3.
             TimeSpan difference = DateTime.Now - Convert.ToDateTime(preferencias["date"]);
             int days = difference.Days;
-            int data = 0;
+            int dayCycle = 0;
 
             if (days < 28)
             {
-                data = days + 1;
+                dayCycle = days + 1;
             }
             else
             {
-                data = (days % 28) + 1; 
+                dayCycle = (days % 28) + 1; 
             }
 
-            textBlockDay.Text = data.ToString();
+            textBlockDay.Text = dayCycle.ToString();
 
             // The bands are: 1-5 period, 6-8 low, 9-10 mild, 11-16 high, 17-21 mild and 22-28 low.
             // The same colours appear in getColorTile, so the two must be changed together.
-            if (data >= 1 && data <= 5)
+            if (dayCycle >= 1 && dayCycle <= 5)
             {
                 textBlockRisk.Text = "Period";
                 StackPanelRisk.Background = new SolidColorBrush(Color.FromArgb(255, 216, 36, 36));
             }
-            else if (data >= 6 && data <= 8)
+            else if (dayCycle >= 6 && dayCycle <= 8)
             {
                 textBlockRisk.Text = "Low";
                 StackPanelRisk.Background = new SolidColorBrush(Color.FromArgb(255, 36, 216, 36));
             }
-            else if (data >= 9 && data <= 10)
+            else if (dayCycle >= 9 && dayCycle <= 10)
             {
                 textBlockRisk.Text = "Mild";
                 StackPanelRisk.Background = new SolidColorBrush(Color.FromArgb(255, 210, 216, 36));
             }
-            else if (data >= 11 && data <= 16)
+            else if (dayCycle >= 11 && dayCycle <= 16)
             {
                 textBlockRisk.Text = "High";
                 StackPanelRisk.Background = new SolidColorBrush(Color.FromArgb(255, 255, 233, 0));
             }
-            else if(data >= 17 && data <= 21)
+            else if(dayCycle >= 17 && dayCycle <= 21)
             {
                 textBlockRisk.Text = "Mild";
                 StackPanelRisk.Background = new SolidColorBrush(Color.FromArgb(255, 210, 216, 36));
             }
-            else if(data >= 22 && data <= 28)
+            else if(dayCycle >= 22 && dayCycle <= 28)
             {
                 textBlockRisk.Text = "Low";
                 StackPanelRisk.Background = new SolidColorBrush(Color.FromArgb(255, 36, 216, 36));
@@ -257,38 +257,38 @@ namespace MyGirl
         {
             TimeSpan difference = DateTime.Now - Convert.ToDateTime(preferencias["date"]);
             int days = difference.Days;
-            int data = 0;
+            int dayCycle = 0;
 
             if (days < 28)
             {
-                data = days + 1;
+                dayCycle = days + 1;
             }
             else
             {
-                data = (days % 28) + 1;
+                dayCycle = (days % 28) + 1;
             }
 
-            if (data >= 1 && data <= 5)
+            if (dayCycle >= 1 && dayCycle <= 5)
             {
                 return Color.FromArgb(255, 216, 36, 36);
             }
-            else if (data >= 6 && data <= 8)
+            else if (dayCycle >= 6 && dayCycle <= 8)
             {
                 return Color.FromArgb(255, 36, 216, 36);
             }
-            else if (data >= 9 && data <= 10)
+            else if (dayCycle >= 9 && dayCycle <= 10)
             {
                 return Color.FromArgb(255, 210, 216, 36);
             }
-            else if (data >= 11 && data <= 16)
+            else if (dayCycle >= 11 && dayCycle <= 16)
             {
                 return Color.FromArgb(255, 255, 233, 0);
             }
-            else if (data >= 17 && data <= 21)
+            else if (dayCycle >= 17 && dayCycle <= 21)
             {
                 return Color.FromArgb(255, 210, 216, 36);
             }
-            else if (data >= 22 && data <= 28)
+            else if (dayCycle >= 22 && dayCycle <= 28)
             {
                 return Color.FromArgb(255, 36, 216, 36);
             }

@@ -84,9 +84,9 @@ namespace ScheduledTaskAgent1
             
             // Throws if "date" was never saved; a start date later than now gives negative days,
             // matching no range below.
-            TimeSpan date = DateTime.Now - Convert.ToDateTime(preferencias["date"]);
+            TimeSpan difference = DateTime.Now - Convert.ToDateTime(preferencias["date"]);
 
-            int days = date.Days;
+            int days = difference.Days;
             int DayCycle = 0;
 
             if(days < 28)
